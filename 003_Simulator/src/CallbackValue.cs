@@ -1,0 +1,7 @@
+namespace Simulator
+{
+    public sealed class CallbackValue<T>
+    {
+        public T Argument { get; set; }
+    }
+}
