@@ -1,8 +1,12 @@
 using System;
+using System.ComponentModel;
+using System.Globalization;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Shapes;
+using Jalmenex.General;
 using Jalmenex.GeneralData;
 
 namespace ConfiguratorPR.Views
@@ -51,6 +55,59 @@ namespace ConfiguratorPR.Views
                 
             }
             Mouse.OverrideCursor = null;
+        }
+
+        private void OnClose(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        private void OnPortSettingsToggled(object sender, RoutedEventArgs e)
+        {
+            var viewModel = (ViewModels.MainWindowViewModel)DataContext;
+            var command = ((Expander)sender).IsExpanded ? viewModel.CommandOpenedPortSettings : viewModel.CommandClosedPortSettings;
+            command.Execute(null);
+        }
+
+        private void OnAplyValue(object sender, RoutedEventArgs e)
+        {
+            var textBox = (TextBox)sender;
+            var parameter = (ParameterViewModel)textBox.DataContext;
+            parameter.PreviousValue = ParseValue(textBox.Text, parameter.Parameter.Value ?? parameter.DefaultValue, textBox.Language.GetSpecificCulture());
+            parameter.AplyValue();
+        }
+
+        // Переводит текст в значение того же типа, что и значение параметра; непереводимый текст остается строкой, и тип параметра сообщает ошибку.
+        private static object ParseValue(string text, object value, CultureInfo culture)
+        {
+            if (value == null || value is string)
+            {
+                return text;
+            }
+
+            try
+            {
+                if (value is ClockValue)
+                {
+                    var time = TimeSpan.Parse(text, culture);
+                    return new ClockValue((int)time.TotalHours, time.Minutes);
+                }
+
+                return TypeDescriptor.GetConverter(value.GetType()).ConvertFromString(null, culture, text);
+            }
+            catch (Exception)
+            {
+                // Конвертеры типов сообщают о неверном тексте исключением Exception.
+                return text;
+            }
+        }
+
+        private void OnValueKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Enter)
+            {
+                OnAplyValue(sender, e);
+            }
         }
 
         void IWindow.Show() { Show(); }

@@ -722,6 +722,7 @@ namespace EditorPlugins.ViewModels
             CommandFilterElementContour = new BaseCommand(OnFilterElementContour, null);
             CommandFilterErrorParameters = new BaseCommand(OnFilterErrorParameters, null);
             CommandSingleProperty = new BaseCommand(OnSingleExpandProperty, null);
+            CommandFindParameter = new BaseCommand(OpenFindDialog, null);
             ClosingView += (s, e) => e.Cancel = !CheckIsModifiedAndSave(true);
             ClosedView += (d, e) => DeviceViewModel.CloseDevice();
         }
@@ -1288,7 +1289,7 @@ namespace EditorPlugins.ViewModels
                 files.InsertFile(Path.Combine(baseDirectorySetup, @"Jalmenex.General.dll"), "{app}", "ignoreversion uninsremovereadonly uninsnosharedfileprompt sharedfile");
                 files.InsertFile(Path.Combine(baseDirectorySetup, @"Jalmenex.ProgrammableRelay.dll"), "{app}", "ignoreversion uninsremovereadonly uninsnosharedfileprompt sharedfile");
                 var tasks = new InnoSetup.Tasks(streamWriter);
-                tasks.InsertTasks("desktop", "Создать иконку на Рабочем столе", recommended: true);
+                tasks.InsertTasks("desktop", "Создать иконку на Рабочем столе", bCheck: true);
                 var icons = new InnoSetup.Icons(streamWriter);
                 icons.InsertGroup(nameSetup, Properties.Resources.ConfiguratorFileName);
                 icons.InsertDesktop("desktop", nameSetup, Properties.Resources.ConfiguratorFileName);

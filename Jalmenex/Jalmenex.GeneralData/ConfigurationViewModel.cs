@@ -8,25 +8,23 @@ using System.Windows.Data;
 using System.Windows.Media;
 using System.Drawing;
 using System.Windows.Media.Imaging;
-using EditorPlugins.Properties;
+using Jalmenex.GeneralData.Properties;
 using System.IO;
 using Jalmenex.Compiling.Export;
 using System.Windows.Input;
-using Jalmenex.Editor.Helpers.Extensions;
 using Jalmenex.Compiling;
 using Jalmenex.GeneralData.Helpers;
-using Jalmenex.Editor.Printing;
 using Jalmenex.GeneralData.Extensions;
 using Jalmenex.ProgrammableRelay;
 using System.Collections.Generic;
 using System.ComponentModel;
 
-namespace EditorPlugins.ViewModels
+namespace Jalmenex.GeneralData
 {
     /// <summary>
     /// Класс содержит локальные настройки для работы с конфигурируемыми параметрами.
     /// </summary>
-    internal sealed class ConfigurationViewModel : BaseViewModel
+    public sealed class ConfigurationViewModel : BaseViewModel
     {
         private Configuration configuration;
 
