@@ -135,6 +135,8 @@ namespace Jalmenex.Tests
             var user = new UserType { Name = "Режим", UserValuePairs = new[] { new ItemDictionary<string, string> { Key = "auto", Value = "Авто" } } };
             Assert.Null(user.GetError("auto", null, null));
             Assert.NotNull(user.GetError("manual", null, null));
+            Assert.Null(user.GetError(0, null, null));
+            Assert.NotNull(user.GetError(1, null, null));
         }
 
         [Fact]

@@ -208,6 +208,7 @@ namespace Jalmenex.GeneralData
             this.ParameterTypes.CollectionChanged += ParameterTypes_CollectionChanged;
 
             this.PropertiesExport = new ObservableCollection<ExportElementViewModel>();
+            this.ExportElements = new List<ExportElement>();
         }
 
         // Синхронизирует коллекцию типов.

@@ -12,6 +12,7 @@ namespace Jalmenex.GeneralData
     public class Parameter
     {
         private object value;
+        private string description = string.Empty;
 
         /// <summary>
         /// Происходит при установке значения параметра.
@@ -57,9 +58,13 @@ namespace Jalmenex.GeneralData
         public string Category { get; set; }
 
         /// <summary>
-        /// Возвращает или устанавливает описание параметра.
+        /// Возвращает или устанавливает описание параметра (не <see langword="null"/>: по нему ищут параметры).
         /// </summary>
-        public string Description { get; set; }
+        public string Description
+        {
+            get { return this.description; }
+            set { this.description = value ?? string.Empty; }
+        }
 
         /// <summary>
         /// Возвращает или устанавливает заголовок маркера, к которому привязан параметр.

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
+using Jalmenex.General;
 
 namespace Jalmenex.GeneralData
 {
@@ -183,6 +186,37 @@ namespace Jalmenex.GeneralData
         public void UpdateDefaultValue()
         {
             this.OnPropertyChanged(() => this.DefaultValue);
+        }
+
+        /// <summary>
+        /// Переводит введенный текст в значение того же типа, что и значение параметра; непереводимый текст остается строкой, и тип параметра сообщает ошибку.
+        /// </summary>
+        /// <param name="text">Введенный текст.</param>
+        /// <param name="culture">Язык ввода.</param>
+        /// <returns>Значение для <see cref="PreviousValue"/>.</returns>
+        internal object ParseValue(string text, CultureInfo culture)
+        {
+            var value = this.Parameter.Value ?? this.DefaultValue;
+            if (value == null || value is string)
+            {
+                return text;
+            }
+
+            try
+            {
+                if (value is ClockValue)
+                {
+                    var time = TimeSpan.Parse(text, culture);
+                    return new ClockValue((int)time.TotalHours, time.Minutes);
+                }
+
+                return TypeDescriptor.GetConverter(value.GetType()).ConvertFromString(null, culture, text);
+            }
+            catch (Exception)
+            {
+                // Конвертеры типов сообщают о неверном тексте исключением Exception.
+                return text;
+            }
         }
 
         private string GetError()

@@ -5,7 +5,8 @@ namespace Jalmenex.GeneralData
     using Jalmenex.GeneralData.Helpers;
 
     /// <summary>
-    /// Пользовательский тип параметра: значение — один из ключей <see cref="UserValuePairs"/>.
+    /// Пользовательский тип параметра: значение — один из ключей <see cref="UserValuePairs"/> или индекс элемента
+    /// (так задается значение нового параметра из экспортируемого свойства).
     /// </summary>
     public class UserType : TypeBase
     {
@@ -36,7 +37,7 @@ namespace Jalmenex.GeneralData
         /// <inheritdoc/>
         public override string GetError(object value, object minValue, object maxValue)
         {
-            var key = value as string;
+            var key = value is int index && this.userValuePairs != null && index >= 0 && index < this.userValuePairs.Length ? this.userValuePairs[index].Key : value as string;
             if (key == null || this.userValuePairs == null || !this.userValuePairs.Any(item => item.Key == key))
             {
                 return string.Format("Значение должно быть одним из элементов типа \"{0}\".", this.Name);

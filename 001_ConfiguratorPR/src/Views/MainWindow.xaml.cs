@@ -1,12 +1,9 @@
 using System;
-using System.ComponentModel;
-using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Shapes;
-using Jalmenex.General;
 using Jalmenex.GeneralData;
 
 namespace ConfiguratorPR.Views
@@ -73,33 +70,8 @@ namespace ConfiguratorPR.Views
         {
             var textBox = (TextBox)sender;
             var parameter = (ParameterViewModel)textBox.DataContext;
-            parameter.PreviousValue = ParseValue(textBox.Text, parameter.Parameter.Value ?? parameter.DefaultValue, textBox.Language.GetSpecificCulture());
+            parameter.PreviousValue = parameter.ParseValue(textBox.Text, textBox.Language.GetSpecificCulture());
             parameter.AplyValue();
-        }
-
-        // Переводит текст в значение того же типа, что и значение параметра; непереводимый текст остается строкой, и тип параметра сообщает ошибку.
-        private static object ParseValue(string text, object value, CultureInfo culture)
-        {
-            if (value == null || value is string)
-            {
-                return text;
-            }
-
-            try
-            {
-                if (value is ClockValue)
-                {
-                    var time = TimeSpan.Parse(text, culture);
-                    return new ClockValue((int)time.TotalHours, time.Minutes);
-                }
-
-                return TypeDescriptor.GetConverter(value.GetType()).ConvertFromString(null, culture, text);
-            }
-            catch (Exception)
-            {
-                // Конвертеры типов сообщают о неверном тексте исключением Exception.
-                return text;
-            }
         }
 
         private void OnValueKeyDown(object sender, KeyEventArgs e)

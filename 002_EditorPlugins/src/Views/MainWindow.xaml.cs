@@ -1,13 +1,10 @@
 using System;
-using System.ComponentModel;
-using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Markup;
 using EditorPlugins.ViewModels;
-using Jalmenex.General;
 using Jalmenex.GeneralData;
 
 namespace EditorPlugins.Views
@@ -151,35 +148,10 @@ namespace EditorPlugins.Views
         {
             var textBox = (TextBox)sender;
             var parameter = (ParameterViewModel)textBox.DataContext;
-            parameter.PreviousValue = ParseValue(textBox.Text, parameter.Parameter.Value ?? parameter.DefaultValue, textBox.Language.GetSpecificCulture());
+            parameter.PreviousValue = parameter.ParseValue(textBox.Text, textBox.Language.GetSpecificCulture());
             if (!Equals(parameter.PreviousValue, parameter.Parameter.Value))
             {
                 parameter.AplyValue();
-            }
-        }
-
-        // Непереводимый текст остается строкой, и тип параметра сообщает ошибку.
-        private static object ParseValue(string text, object value, CultureInfo culture)
-        {
-            if (value == null || value is string)
-            {
-                return text;
-            }
-
-            try
-            {
-                if (value is ClockValue)
-                {
-                    var time = TimeSpan.Parse(text, culture);
-                    return new ClockValue((int)time.TotalHours, time.Minutes);
-                }
-
-                return TypeDescriptor.GetConverter(value.GetType()).ConvertFromString(null, culture, text);
-            }
-            catch (Exception)
-            {
-                // Конвертеры типов сообщают о неверном тексте исключением Exception.
-                return text;
             }
         }
 
@@ -189,33 +161,6 @@ namespace EditorPlugins.Views
             {
                 OnAplyValue(sender, e);
             }
-        }
-
-        void IWindow.Show() { Show(); }
-        bool? IWindow.ShowDialog() { return ShowDialog(); }
-        void IWindow.Close() { Close(); }
-        Window IWindow.Owner { get { return Owner; } set { Owner = value; } }
-        bool? IWindow.DialogResult { get { return DialogResult; } set { DialogResult = value; } }
-        event System.ComponentModel.CancelEventHandler IWindow.Closing
-        {
-            add { Closing += value; }
-            remove { Closing -= value; }
-        }
-        event EventHandler IWindow.Closed
-        {
-            add { Closed += value; }
-            remove { Closed -= value; }
-        }
-        object IView.DataContext { get { return DataContext; } set { DataContext = value; } }
-        event RoutedEventHandler IView.Unloaded
-        {
-            add { Unloaded += value; }
-            remove { Unloaded -= value; }
-        }
-        event EventHandler IView.Initialized
-        {
-            add { Initialized += value; }
-            remove { Initialized -= value; }
         }
     }
 }
