@@ -1,9 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Input;
-using System.Windows.Markup;
 using EditorPlugins.ViewModels;
 using Jalmenex.GeneralData;
 
@@ -53,25 +51,18 @@ namespace EditorPlugins.Views
             obj.SetValue(InlineMarkupProperty, value);
         }
 
-        // Разбирает разметку внутри Span; ссылки связываются с моделью через наследуемый DataContext блока текста.
+        // Ссылки разметки связываются с моделью через наследуемый DataContext блока текста.
         private static void OnInlineMarkupChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var textBlock = (TextBlock)d;
             var markup = (string)e.NewValue;
-            textBlock.Inlines.Clear();
             if (string.IsNullOrEmpty(markup))
             {
+                textBlock.Inlines.Clear();
                 return;
             }
 
-            try
-            {
-                textBlock.Inlines.Add((Inline)XamlReader.Parse("<Span xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'>" + markup + "</Span>"));
-            }
-            catch (XamlParseException)
-            {
-                textBlock.Text = markup;
-            }
+            MessageBoxEx.SetInlineText(textBlock, markup);
         }
 
         private MainWindowViewModel ViewModel
