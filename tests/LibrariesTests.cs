@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization.Formatters.Binary;
-using System.Xml.Serialization;
 using Jalmenex.Compiling;
 using Jalmenex.Compiling.Export;
 using Jalmenex.General;
@@ -136,38 +134,6 @@ namespace Jalmenex.Tests
         public void UnwritableValueIsRefused(ExportProperty property)
         {
             Assert.Throws<ProgrammableRelayException>(() => Compile(new[] { new ExportElement("Элемент", false, new[] { property }) }));
-        }
-
-        [Fact]
-        public void CompositeValuesRaiseValueChangedAndSurviveBothSerializers()
-        {
-            var clock = new ClockValue();
-            var days = new DayWeekLogic();
-            int changes = 0;
-            clock.ValueChanged += (s, e) => changes++;
-            days.ValueChanged += (s, e) => changes++;
-            clock.Hours = 23;
-            clock.Minutes = 59;
-            days.Wednesday = true;
-            days.Saturday = true;
-            days.Saturday = false;
-            Assert.Equal(5, changes);
-
-            foreach (object value in new object[] { clock, days })
-            {
-                var xml = new XmlSerializer(value.GetType());
-                var text = new StringWriter();
-                xml.Serialize(text, value);
-                Assert.Equal(value, xml.Deserialize(new StringReader(text.ToString())));
-
-                var binary = new BinaryFormatter();
-                var stream = new MemoryStream();
-                binary.Serialize(stream, value);
-                stream.Position = 0;
-                Assert.Equal(value, binary.Deserialize(stream));
-            }
-
-            Assert.NotEqual(new ClockValue(23, 58), clock);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace Jalmenex.General
 {
@@ -8,6 +9,9 @@ namespace Jalmenex.General
     [Serializable]
     public class DayWeekLogic : ICompositeType
     {
+        // Краткие имена дней по битам маски.
+        private static readonly string[] Names = { "Пн", "Вт", "Ср", "Чт", "Пт", "Сб", "Вс" };
+
         private byte days;
 
         /// <summary>
@@ -39,6 +43,30 @@ namespace Jalmenex.General
         /// <summary>Воскресенье.</summary>
         public bool Sunday { get { return this.Get(6); } set { this.Set(6, value); } }
 
+        /// <summary>
+        /// Читает набор дней из текста вида <see cref="ToString"/> ("Пн, Ср, Сб").
+        /// </summary>
+        /// <param name="text">Краткие имена дней через запятую.</param>
+        /// <param name="value">Прочитанный набор дней или <see langword="null"/>.</param>
+        /// <returns><see langword="true"/>, если каждое имя — краткое имя дня.</returns>
+        public static bool TryParse(string text, out DayWeekLogic value)
+        {
+            value = new DayWeekLogic();
+            foreach (var name in text.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                int bit = Array.IndexOf(Names, name.Trim());
+                if (bit < 0)
+                {
+                    value = null;
+                    return false;
+                }
+
+                value.days |= (byte)(1 << bit);
+            }
+
+            return true;
+        }
+
         private bool Get(int bit)
         {
             return (this.days & (1 << bit)) != 0;
@@ -64,6 +92,14 @@ namespace Jalmenex.General
         public override int GetHashCode()
         {
             return this.days;
+        }
+
+        /// <summary>
+        /// Возвращает краткие имена дней через запятую, например "Пн, Ср, Сб".
+        /// </summary>
+        public override string ToString()
+        {
+            return string.Join(", ", Enumerable.Range(0, Names.Length).Where(this.Get).Select(bit => Names[bit]));
         }
     }
 }

@@ -126,7 +126,7 @@ namespace Jalmenex.GeneralData
             }
 
             var scheduler = SynchronizationContext.Current != null ? TaskScheduler.FromCurrentSynchronizationContext() : TaskScheduler.Default;
-            Task.Factory.StartNew(() => thread.Join()).ContinueWith(task => done(), scheduler);
+            Task.Factory.StartNew(() => thread.Join()).ContinueWith(task => done(), CancellationToken.None, TaskContinuationOptions.HideScheduler, scheduler);
         }
 
         /// <summary>

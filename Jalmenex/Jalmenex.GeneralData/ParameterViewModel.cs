@@ -189,7 +189,8 @@ namespace Jalmenex.GeneralData
         }
 
         /// <summary>
-        /// Переводит введенный текст в значение того же типа, что и значение параметра; непереводимый текст остается строкой, и тип параметра сообщает ошибку.
+        /// Переводит введенный текст в значение того же типа, что и значение параметра; непереводимый текст остается строкой, и тип параметра сообщает ошибку
+        /// (непереводимый набор дней оставляет редактируемое значение прежним).
         /// </summary>
         /// <param name="text">Введенный текст.</param>
         /// <param name="culture">Язык ввода.</param>
@@ -200,6 +201,12 @@ namespace Jalmenex.GeneralData
             if (value == null || value is string)
             {
                 return text;
+            }
+
+            if (value is DayWeekLogic)
+            {
+                DayWeekLogic days;
+                return DayWeekLogic.TryParse(text, out days) ? days : this.previousValue;
             }
 
             try
