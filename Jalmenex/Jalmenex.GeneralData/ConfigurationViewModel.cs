@@ -85,6 +85,17 @@ namespace Jalmenex.GeneralData
                         };
                 });
 
+                // Экспортируемые свойства, уже связанные с параметрами, недоступны для нового параметра.
+                var used = from el in this.PropertiesExport
+                           from cat in el.Categories
+                           from pr in cat.Properties
+                           where configuration.Parameters.Any(param => param.IdExportParameter == pr.UniqueId)
+                           select pr;
+                foreach (PropertyViewModel item in used)
+                {
+                    item.IsUsed = true;
+                }
+
                 this.OnPropertyChanged(() => this.IsHelpParameters);
                 this.OnPropertyChanged(() => this.IsHelpImageConfiguration);
                 this.Parameters.CollectionChanged += Parameters_CollectionChanged;

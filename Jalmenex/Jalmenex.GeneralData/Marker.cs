@@ -92,7 +92,7 @@ namespace Jalmenex.GeneralData
         }
 
         /// <summary>
-        /// Происходит, когда маркер перемещен или переименован.
+        /// Происходит, когда маркер перемещен или переименован или от него отвязан параметр.
         /// </summary>
         public event EventHandler Modified;
 
@@ -178,6 +178,12 @@ namespace Jalmenex.GeneralData
                 {
                     this.parameterIds.Remove(item.Id);
                 }
+            }
+
+            // Отвязанный параметр меняет сохраняемые идентификаторы маркера.
+            if (e.OldItems != null)
+            {
+                this.OnModified();
             }
         }
 
