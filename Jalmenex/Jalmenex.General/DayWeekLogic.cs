@@ -61,7 +61,7 @@ namespace Jalmenex.General
                     return false;
                 }
 
-                value.days |= (byte)(1 << bit);
+                value.Set(bit, true);
             }
 
             return true;
