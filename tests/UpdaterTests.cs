@@ -19,7 +19,6 @@ namespace Jalmenex.Tests
     /// </summary>
     public class UpdaterTests : IDisposable, IHost
     {
-        // Относительно текущей папки: UpdateConfig берёт полные пути имён файлов от неё.
         private readonly string root = "upd" + Guid.NewGuid().ToString("N");
         private readonly string server, local, tmp, url;
         private readonly HttpListener listener = new HttpListener();
@@ -155,21 +154,24 @@ namespace Jalmenex.Tests
             Assert.False(File.Exists(Path.Combine(local, "b.txt")));
             SpinWait.SpinUntil(() => { lock (texts) return texts.Count > 0; }, 5000);
             lock (texts) Assert.Equal("Загружено 1 из 2", texts.Single());
+
+            // Загрузки завершаются в потоках пула и считают хэши одновременно.
+            var hashes = await Task.WhenAll(Enumerable.Range(0, 8).Select(i => Task.Run(() =>
+                Enumerable.Range(0, 200).Select(j => Hash.ComputeMD5Checksum(Path.Combine(local, "a.txt"))).ToList())));
+            Assert.All(hashes.SelectMany(h => h), h => Assert.Equal(list[0].Hash, h));
         }
 
         [Fact]
         public void UpdateConfigWritesALineAFileWithMd5AndFlags()
         {
-            string a = Path.Combine(root, "loc", "a.txt");
-            File.WriteAllText(a, "content");
-            string none = Path.Combine(root, "loc", "none.txt");
-            var loader = Loader("File: " + a + " 0 PostExecutable; CommandArguments: -q", "File: " + none + " 0 Delete");
+            File.WriteAllText(Path.Combine(local, "a.txt"), "content");
+            var loader = Loader("File: a.txt 0 PostExecutable; CommandArguments: -q", "File: none.txt 0 Delete");
             loader.LoadConfigFile(Constants.ConfigFileName);
 
             string config = loader.UpdateConfig(local);
 
-            Assert.Equal("File: " + a + " " + Md5(a) + " PostExecutable; CommandArguments: -q" + Environment.NewLine
-                + "File: " + none + " 0 Delete" + Environment.NewLine, config);
+            Assert.Equal("File: a.txt " + Md5(Path.Combine(local, "a.txt")) + " PostExecutable; CommandArguments: -q" + Environment.NewLine
+                + "File: none.txt 0 Delete" + Environment.NewLine, config);
         }
 
         [Theory]

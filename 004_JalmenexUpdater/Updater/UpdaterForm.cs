@@ -20,7 +20,6 @@ namespace Updater
         private readonly string[] args;
         private readonly Label label;
         private LoaderOfUpdates loader;
-        private bool completed;
 
         /// <summary>
         /// Создаёт окно.
@@ -96,10 +95,6 @@ namespace Updater
 
         private void Completed(IList<Parameter> list)
         {
-            // Два последних потока загрузки могут оба поднять AllTasksCompleted.
-            if (this.completed)
-                return;
-            this.completed = true;
             var sb = new StringBuilder(list.Count == 0 ? "Все файлы в актуальном состоянии." : "Обновление завершено.");
             foreach (Parameter p in list)
                 sb.AppendLine().Append(p.Error ?? "Обновлён файл " + p.Name);

@@ -16,7 +16,7 @@ namespace Jalmenex.Updater
                 var attributes = line.Split(';');
                 foreach (string attr in attributes)
                 {
-                    var sub = attr.Trim().Split(':');
+                    var sub = attr.Trim().Split(new[] { ':' }, 2);
                     switch (sub[0].ToLower())//File, Version, FileComparison, CommandArguments, SourceFileName
                     {
                         case "file":
@@ -25,24 +25,24 @@ namespace Jalmenex.Updater
                             p = new Parameter(sub[1].Trim());
                             break;
                         case "version":
-                            if (p == null)
+                            if (p == null || sub.Length < 2 || string.IsNullOrEmpty(sub[1]))
                                 throw new UpdaterException(Properties.Resources.String8);
                             p.Version = int.Parse(sub[1], NumberStyles.AllowLeadingWhite);
                             break;
                         case "filecomparison":
-                            if (p == null)
+                            if (p == null || sub.Length < 2)
                                 throw new UpdaterException(Properties.Resources.String9);
                             p.FileComparison = sub[1].Trim();
                             break;
                         case "commandarguments":
-                            if (p == null)
+                            if (p == null || sub.Length < 2)
                                 throw new UpdaterException(Properties.Resources.String8);
                             if ((p.Flags & Flags.PostExecutable) == 0)
                                 throw new UpdaterException(Properties.Resources.String10);
                             p.CommandArguments = sub[1].Trim();
                             break;
                         case "sourcefilename":
-                            if (p == null)
+                            if (p == null || sub.Length < 2)
                                 throw new UpdaterException(Properties.Resources.String9);
                             p.SourceFileName = sub[1].Trim();
                             break;

@@ -25,7 +25,9 @@ namespace Jalmenex.Updater
                 {
                     byte[] fileData = new byte[fs.Length];
                     fs.Read(fileData, 0, (int)fs.Length);
-                    byte[] checkSum = md5.ComputeHash(fileData);
+                    byte[] checkSum;
+                    lock (md5)
+                        checkSum = md5.ComputeHash(fileData);
                     return BitConverter.ToString(checkSum).Replace("-", string.Empty);
                 }
             }

@@ -90,9 +90,9 @@ namespace Jalmenex.Updater
         {
             try
             {
-                StreamReader sr = new StreamReader(LoadFile(baseAddress, fileConfig));
-                String file = sr.ReadToEnd();
-                sr.Dispose();
+                String file;
+                using (StreamReader sr = new StreamReader(LoadFile(baseAddress, fileConfig)))
+                    file = sr.ReadToEnd();
                 string[] lines = file.Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                 AnalyserConfigLines.Analysis(lines, this.parameters);
             }
@@ -162,11 +162,11 @@ namespace Jalmenex.Updater
             foreach (Parameter p in parameters)
             {
                 bool isCompareFiles = !string.IsNullOrEmpty(p.FileComparison);
-                string fullNameComp = Path.GetFullPath(string.IsNullOrEmpty(p.SourceFileName) ? p.Name : p.SourceFileName);
+                string fullNameComp = Path.GetFullPath(Path.Combine(sourcePath, string.IsNullOrEmpty(p.SourceFileName) ? p.Name : p.SourceFileName));
                 FileVersionInfo info;
                 try
                 {
-                    info = FileVersionInfo.GetVersionInfo(isCompareFiles ? Path.GetFullPath(p.FileComparison) : fullNameComp);
+                    info = FileVersionInfo.GetVersionInfo(isCompareFiles ? Path.GetFullPath(Path.Combine(sourcePath, p.FileComparison)) : fullNameComp);
                 }
                 catch (IOException)
                 {
@@ -352,9 +352,9 @@ namespace Jalmenex.Updater
                         if ((p.Flags & Flags.Delete) == 0)
                             File.Move(p.FileLoaded, newPath);
 
-                        count++;
+                        int loaded = Interlocked.Increment(ref count);
                         Trace.WriteLine("Файл " + p.Name + " загружен.");
-                        context.Post((e) => host.SetText(string.Format(Properties.Resources.String5, count, listUpdated.Count)), null);
+                        context.Post((e) => host.SetText(string.Format(Properties.Resources.String5, loaded, listUpdated.Count)), null);
                     }
                     catch (WebException)
                     {
@@ -379,9 +379,12 @@ namespace Jalmenex.Updater
                     finally
                     {
                         res.AsyncWaitHandle.Close();
-                        p.IsUpdated = true;
-                        if (!listUpdated.Exists((item) => !item.IsUpdated))
-                            FireAllTasksCompleted(listUpdated);
+                        lock (listUpdated)
+                        {
+                            p.IsUpdated = true;
+                            if (!listUpdated.Exists((item) => !item.IsUpdated))
+                                FireAllTasksCompleted(listUpdated);
+                        }
                     }
                 };
 
@@ -401,10 +404,10 @@ namespace Jalmenex.Updater
                     {
                         using (Stream addressStream = LoadFile(this.baseAddress, param.Name))
                         {
-                            int count;
-                            while ((count = addressStream.Read(read, 0, read.Length)) > 0)
+                            int countRead;
+                            while ((countRead = addressStream.Read(read, 0, read.Length)) > 0)
                             {
-                                localStream.Write(read, 0, count);
+                                localStream.Write(read, 0, countRead);
                             }
                         }
                     }
