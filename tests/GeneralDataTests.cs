@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -41,7 +42,8 @@ namespace Jalmenex.Tests
                 new Parameter("Режим", 5) { Value = "auto", TypeParameter = user },
                 new Parameter("Архитектура", 6) { Value = Architecture.Bit16, TypeParameter = new EnumType() },
             };
-            var elements = new List<ExportElement> { new ExportElement("Таймер", false, new[] { new ExportProperty { Name = "T", Type = "System.Int32", Value = 3 } }) };
+            var elements = new List<ExportElement> { new ExportElement("Таймер", false, new[] { new ExportProperty { Name = "T", Type = "System.Int32", Value = 3 },
+                new ExportProperty { UniqueId = Guid.NewGuid(), Values = new[] { new KeyValuePair<string, object>("a", 1) }, MinValue = TimeSpan.Zero, MaxValue = new ClockValue(1, 2), Value = Architecture.Bit8, DefaultValue = new DayWeekLogic() } }) };
             var file = TempFile();
             try
             {
@@ -52,16 +54,20 @@ namespace Jalmenex.Tests
                     manager.Sections.Add(binary);
                     manager.Sections.Add(new Section("Parameters", parameters));
                     manager.Sections.Add(new Section("DeviceDescription", null));
+                    manager.Sections.Add(new Section("Device", new DeviceDescription { Name = "PR", Architecture = Architecture.Bit8 }));
                     manager.SaveToFile(file);
                 }
 
-                // Как ConfiguratorPR: читает с меньшим списком известных типов.
-                using (var manager = new SerializationManager())
+                // Как ConfiguratorPR: читает с меньшим списком известных типов; раздел неизвестного типа не читается.
+                using (var manager = new SerializationManager(typeof(List<Parameter>)))
                 {
                     manager.LoadFromFile(file);
-                    Assert.Equal(new[] { "ExportElements", "Parameters", "DeviceDescription" }, manager.Sections.Select(s => s.Name));
-                    Assert.Equal(3, manager.Sections[0].DeserializeDataAsBinary<List<ExportElement>>()[0].GetParameters()[0].Value);
+                    Assert.Equal(new[] { "ExportElements", "Parameters", "DeviceDescription", "Device" }, manager.Sections.Select(s => s.Name));
+                    var properties = manager.Sections[0].DeserializeDataAsBinary<List<ExportElement>>()[0].GetParameters();
+                    Assert.Equal(3, properties[0].Value);
+                    Assert.Equal(new ClockValue(1, 2), properties[1].MaxValue);
                     Assert.Null(manager.Sections[2].Object);
+                    Assert.Null(manager.Sections[3].Object);
 
                     var loaded = (List<Parameter>)manager.Sections[1].Object;
                     Assert.Equal(parameters.Select(p => p.Value), loaded.Select(p => p.Value));
@@ -87,6 +93,7 @@ namespace Jalmenex.Tests
 
             var corrupt = TempFile("PK\u0003\u0004 не XML");
             var badBinary = TempFile("<Project><Section Name=\"ExportElements\" Binary=\"true\">AAECAwQF</Section></Project>");
+            var unknown = TempFile();
             try
             {
                 Assert.Throws<InvalidOperationException>(() => new SerializationManager().LoadFromFile(corrupt));
@@ -94,11 +101,21 @@ namespace Jalmenex.Tests
                 var manager = new SerializationManager();
                 manager.LoadFromFile(badBinary);
                 Assert.Throws<SerializationException>(() => manager.Sections[0].DeserializeDataAsBinary<List<ExportElement>>());
+
+                // Значения типов, которых нет среди известных, не читаются ни из двоичного раздела, ни из XML.
+                var binary = new Section("ExportElements");
+                binary.SerializeDataAsBinary(new List<ExportElement> { new ExportElement("Список", false, new[] { new ExportProperty { Value = new ArrayList { 1 } } }) });
+                Assert.Throws<SerializationException>(() => binary.DeserializeDataAsBinary<List<ExportElement>>());
+                manager = new SerializationManager(typeof(List<Parameter>));
+                manager.Sections.Add(new Section("Parameters", new List<Parameter> { new Parameter("Список", 1) { Value = new ArrayList { 1 } } }));
+                manager.SaveToFile(unknown);
+                Assert.Throws<InvalidOperationException>(() => new SerializationManager(typeof(List<Parameter>)).LoadFromFile(unknown));
             }
             finally
             {
                 File.Delete(corrupt);
                 File.Delete(badBinary);
+                File.Delete(unknown);
             }
         }
 

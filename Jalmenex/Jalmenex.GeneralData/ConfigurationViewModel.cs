@@ -440,6 +440,7 @@ namespace Jalmenex.GeneralData
             bitmap.StreamSource = stream;
             bitmap.EndInit();
             this.ImageConfiguration = new ImageBrush(bitmap);
+            stream.Seek(0, SeekOrigin.Begin);
             using (System.Drawing.Image img = System.Drawing.Image.FromStream(stream))
             {
                 this.WidthImageConfig = img.Width;

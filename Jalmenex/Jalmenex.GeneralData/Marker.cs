@@ -152,7 +152,7 @@ namespace Jalmenex.GeneralData
         }
 
         /// <summary>
-        /// Записывает положение, заголовок и идентификаторы параметров маркера.
+        /// Записывает положение, заголовок и идентификаторы параметров маркера (и прочитанные, еще не добавленные в <see cref="Parameters"/>).
         /// </summary>
         /// <param name="info">Данные сериализации.</param>
         /// <param name="context">Контекст сериализации.</param>
@@ -161,7 +161,7 @@ namespace Jalmenex.GeneralData
             info.AddValue("X", this.Location.X);
             info.AddValue("Y", this.Location.Y);
             info.AddValue("Title", this.Title);
-            info.AddValue("Parameters", this.Parameters.Select(item => item.Id).ToArray());
+            info.AddValue("Parameters", this.parameterIds.Concat(this.Parameters.Select(item => item.Id)).ToArray());
         }
 
         private void OnModified()

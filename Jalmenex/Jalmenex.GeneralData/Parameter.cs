@@ -199,7 +199,7 @@ namespace Jalmenex.GeneralData
         }
 
         /// <summary>
-        /// Читает значение, записанное <see cref="ToXml"/>.
+        /// Читает значение, записанное <see cref="ToXml"/>; тип значения должен быть известен <see cref="KnownTypesBinder"/>.
         /// </summary>
         private static object FromXml(XmlElement element)
         {
@@ -209,6 +209,11 @@ namespace Jalmenex.GeneralData
             }
 
             var type = Type.GetType(element.GetAttribute("Type"), true);
+            if (!KnownTypesBinder.IsKnown(type))
+            {
+                throw new InvalidOperationException(string.Format("Тип значения \"{0}\" не допускается в файле проекта.", type.FullName));
+            }
+
             if (type == typeof(TimeSpan))
             {
                 return XmlConvert.ToTimeSpan(element.InnerText);

@@ -63,7 +63,7 @@ namespace Jalmenex.GeneralData
         /// </summary>
         /// <typeparam name="T">Тип объекта.</typeparam>
         /// <returns>Восстановленный объект.</returns>
-        /// <exception cref="SerializationException">Данные повреждены или отсутствуют.</exception>
+        /// <exception cref="SerializationException">Данные повреждены, отсутствуют или содержат тип, не известный <see cref="KnownTypesBinder"/>.</exception>
         public T DeserializeDataAsBinary<T>()
         {
             if (this.Data == null)
@@ -75,7 +75,7 @@ namespace Jalmenex.GeneralData
             {
                 using (var stream = new MemoryStream(this.Data))
                 {
-                    return (T)new BinaryFormatter().Deserialize(stream);
+                    return (T)new BinaryFormatter { Binder = new KnownTypesBinder() }.Deserialize(stream);
                 }
             }
             catch (System.Exception ex) when (ex is System.ArgumentException || ex is System.InvalidCastException || ex is System.OverflowException || ex is IOException)

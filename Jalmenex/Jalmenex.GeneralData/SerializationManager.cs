@@ -16,16 +16,18 @@ namespace Jalmenex.GeneralData
     ///   &lt;Section Name="ExportElements" Binary="true"&gt;(данные BinaryFormatter в base64)&lt;/Section&gt;
     /// &lt;/Project&gt;
     /// </code>
-    /// Раздел с объектом без значения (null) пишется без Type и читается как null.
+    /// Раздел с объектом без значения (null) пишется без Type и читается как null; так же читается раздел,
+    /// тип которого не входит в известные типы.
     /// </summary>
     public class SerializationManager : IDisposable
     {
+        private static readonly Dictionary<string, XmlSerializer> Serializers = new Dictionary<string, XmlSerializer>();
         private readonly Type[] knownTypes;
 
         /// <summary>
         /// Инициализирует файл проекта.
         /// </summary>
-        /// <param name="knownTypes">Типы, которые могут встретиться в объектах разделов.</param>
+        /// <param name="knownTypes">Типы, которые могут встретиться в объектах разделов (объект раздела другого типа не читается).</param>
         public SerializationManager(params Type[] knownTypes)
         {
             this.knownTypes = knownTypes ?? Type.EmptyTypes;
@@ -100,7 +102,7 @@ namespace Jalmenex.GeneralData
                 var document = new XDocument();
                 using (var writer = document.CreateWriter())
                 {
-                    new XmlSerializer(type, this.knownTypes).Serialize(writer, section.Object);
+                    this.GetSerializer(type).Serialize(writer, section.Object);
                 }
 
                 element.Add(new XAttribute("Type", type.FullName + ", " + type.Assembly.GetName().Name), document.Root);
@@ -120,13 +122,36 @@ namespace Jalmenex.GeneralData
             else if (typeName != null)
             {
                 var type = Type.GetType(typeName, true);
-                using (var reader = element.Elements().First().CreateReader())
+                if (this.knownTypes.Contains(type))
                 {
-                    section.Object = new XmlSerializer(type, this.knownTypes).Deserialize(reader);
+                    using (var reader = element.Elements().First().CreateReader())
+                    {
+                        section.Object = this.GetSerializer(type).Deserialize(reader);
+                    }
                 }
             }
 
             return section;
+        }
+
+        /// <summary>
+        /// Возвращает сериализатор типа с известными типами: созданный однажды, он хранится, потому что каждый
+        /// такой сериализатор порождает новую сборку, которая не выгружается.
+        /// </summary>
+        private XmlSerializer GetSerializer(Type type)
+        {
+            var key = string.Join(";", new[] { type }.Concat(this.knownTypes).Select(item => item.AssemblyQualifiedName));
+            lock (Serializers)
+            {
+                XmlSerializer serializer;
+                if (!Serializers.TryGetValue(key, out serializer))
+                {
+                    serializer = new XmlSerializer(type, this.knownTypes);
+                    Serializers.Add(key, serializer);
+                }
+
+                return serializer;
+            }
         }
     }
 }

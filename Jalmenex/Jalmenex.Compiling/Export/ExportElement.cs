@@ -92,7 +92,7 @@ namespace Jalmenex.Compiling.Export
             if (property.Values != null)
             {
                 int index = value is string key ? Array.FindIndex(property.Values, item => item.Key == key) : Convert.ToInt32(value);
-                if (index < 0 || index >= property.Values.Length)
+                if (value == null || index < 0 || index >= property.Values.Length)
                 {
                     throw Refuse(property, null);
                 }
