@@ -49,6 +49,7 @@ namespace Jalmenex.Tests
             var setup = new InnoSetup.Setup(this.writer, "setup");
             setup.InsertAppName("Конфигуратор ПР", "Конфигуратор ПР [1.0.0.1]");
             setup.InsertDefaultDirName("Конфигуратор ПР");
+            setup.WizardImageFile = "wizard.bmp";
             new InnoSetup.Language(this.writer);
             var files = new InnoSetup.Files(this.writer);
             files.InsertFile(exe);
@@ -69,6 +70,7 @@ namespace Jalmenex.Tests
             Assert.Contains("OutputBaseFilename=setup", lines);
             Assert.Contains("AppVerName=Конфигуратор ПР [1.0.0.1]", lines);
             Assert.Contains("DefaultDirName={pf}\\Jalmenex\\Конфигуратор ПР", lines);
+            Assert.Contains("WizardImageFile=wizard.bmp", lines);
             Assert.Contains("Source: " + exe + "; DestDir: {app}; Flags: uninsremovereadonly ignoreversion", lines);
             Assert.Contains("Source: " + config + "; DestDir: {app}\\Configurations; Flags: uninsremovereadonly ignoreversion", lines);
             Assert.Contains("Name: desktop; Description: Создать иконку на Рабочем столе; GroupDescription: Добавление иконок:; ", lines);

@@ -112,7 +112,12 @@ namespace EditorPlugins
             public string WizardImageFile
             {
                 get { return wizardImageFile; }
-                set { wizardImageFile = value; }
+                set
+                {
+                    wizardImageFile = value;
+                    if (!string.IsNullOrEmpty(value))
+                        wr.WriteLine("WizardImageFile=" + value);
+                }
             }
 
             string wizardSmallImageFile;
@@ -120,7 +125,12 @@ namespace EditorPlugins
             public string WizardSmallImageFile
             {
                 get { return wizardSmallImageFile; }
-                set { wizardSmallImageFile = value; }
+                set
+                {
+                    wizardSmallImageFile = value;
+                    if (!string.IsNullOrEmpty(value))
+                        wr.WriteLine("WizardSmallImageFile=" + value);
+                }
             }
 
             /// <summary>
@@ -170,7 +180,7 @@ namespace EditorPlugins
             {
                 if (!File.Exists(strFileName))
                 {
-                    throw new InvalidOperationException("Не найден файл <Bold>" + strFileName + "</Bold>.");
+                    throw new InvalidOperationException("Не найден файл <Bold>" + System.Security.SecurityElement.Escape(strFileName) + "</Bold>.");
                 }
 
                 wr.WriteLine(string.Format(@"Source: {0}{1}{2}",

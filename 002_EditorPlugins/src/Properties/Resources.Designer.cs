@@ -159,5 +159,14 @@ namespace EditorPlugins.Properties {
                 return ResourceManager.GetString("String17", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Не удалось добавить файл проекта в установщик. Сохраните проект и повторите сборку..
+        /// </summary>
+        internal static string String18 {
+            get {
+                return ResourceManager.GetString("String18", resourceCulture);
+            }
+        }
     }
 }

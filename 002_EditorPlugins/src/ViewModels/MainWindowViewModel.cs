@@ -196,7 +196,8 @@ namespace EditorPlugins.ViewModels
                 {
                     if (File.Exists(file))
                     {
-                        recentList.Add("<Hyperlink Command='{Binding Path=CommandOpen, Mode=OneTime}' CommandParameter='" + file + "' ToolTip='" + file + "'>" + Path.GetFileNameWithoutExtension(file) + "</Hyperlink>");
+                        string escaped = System.Security.SecurityElement.Escape(file);
+                        recentList.Add("<Hyperlink Command='{Binding Path=CommandOpen, Mode=OneTime}' CommandParameter='" + escaped + "' ToolTip='" + escaped + "'>" + System.Security.SecurityElement.Escape(Path.GetFileNameWithoutExtension(file)) + "</Hyperlink>");
                     }
                 }
                 if (recentList.Count == 0)
@@ -569,6 +570,10 @@ namespace EditorPlugins.ViewModels
                             {
                                 MessageBoxEx.Show(fnfEx.Message, Properties.Resources.AppTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                             }
+                            catch (InvalidOperationException error)
+                            {
+                                MessageBoxEx.Show(error.Message, Properties.Resources.AppTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                            }
                         },
                         //  CanExecute
                         () => isCompiling == false));
@@ -642,7 +647,10 @@ namespace EditorPlugins.ViewModels
                                 VisibledParameter = ViewModelConfig.AddNewParameter(property);
                                 property.IsUsed = true;
                             }
-                            catch (NotSupportedException) { }
+                            catch (NotSupportedException error)
+                            {
+                                MessageBoxEx.Show(Application.Current.MainWindow, error.Message, Properties.Resources.AppTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                            }
                         },
                         //  CanExecute
                         (param) =>
@@ -1078,7 +1086,7 @@ namespace EditorPlugins.ViewModels
                     // Получить из версии строку вида: "2,5,0,0".
                     string versionRawProgram = versionProgram.TrimStart('V', 'v');
                     // Получить мажорную и минорную версию.
-                    string[] verProgram = versionRawProgram.Split(new char[] { '.', ',' }, 2);
+                    string[] verProgram = versionRawProgram.Split(new char[] { '.', ',' });
 
                     switch (deviceRead.LoaderDeviceVersion)
                     {
@@ -1111,7 +1119,7 @@ namespace EditorPlugins.ViewModels
                         throw new ProgrammableRelayException(Jalmenex.GeneralData.Properties.Resources.String23);
                     }
 
-                    string[] verDevice = deviceVersion.Version.Split(new char[] { '.', ',' }, 2);
+                    string[] verDevice = deviceVersion.Version.Split(new char[] { '.', ',' });
 
                     if ((uint.Parse(verProgram[0]) != uint.Parse(verDevice[0])) ||
                         (uint.Parse(verProgram[1]) != uint.Parse(verDevice[1])))
@@ -1129,10 +1137,12 @@ namespace EditorPlugins.ViewModels
                 catch (ProgrammableRelayException error)
                 {
                     MessageBoxEx.Show(error.Message, Properties.Resources.AppTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
                 }
                 catch (NotSupportedException error)
                 {
                     MessageBoxEx.Show(error.Message, Properties.Resources.AppTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
                 }
                 catch (Exception)
                 {
@@ -1180,15 +1190,20 @@ namespace EditorPlugins.ViewModels
                                 framesStream.Position = 0;
                             }
                             ValueProgress = 0;
+                            string error = null;
                             Task.Factory.StartNew(() =>
                                 {
-                                    string error;
                                     return this.DeviceViewModel.WriteProgram(framesStream, out error, (progress) => ValueProgress = progress);
                                 })
                                 .ContinueWith((task) =>
                                 {
                                     framesStream.Dispose();
                                     IsProgressVisibled = false;
+                                    if (task.IsFaulted || !task.Result)
+                                    {
+                                        string message = task.IsFaulted ? task.Exception.InnerException.Message : error;
+                                        Application.Current.Dispatcher.BeginInvoke(new Action(() => MessageBoxEx.Show(Application.Current.MainWindow, message, Properties.Resources.String12, MessageBoxButton.OK, MessageBoxImage.Exclamation)));
+                                    }
                                     Thread.Sleep(5000);
                                     this.DeviceViewModel.Device.StartScanning();
                                     isWritingProgram = false;
@@ -1276,9 +1291,18 @@ namespace EditorPlugins.ViewModels
                     File.Copy(fileProject, tempConfig, true);
                     files.InsertFile(tempConfig, "{app}\\Configurations", "uninsremovereadonly ignoreversion");
                 }
-                catch (IOException) { }
-                catch (ArgumentException) { }
-                catch (UnauthorizedAccessException) { }
+                catch (IOException ex)
+                {
+                    throw new InvalidOperationException(Properties.Resources.String18, ex);
+                }
+                catch (ArgumentException ex)
+                {
+                    throw new InvalidOperationException(Properties.Resources.String18, ex);
+                }
+                catch (UnauthorizedAccessException ex)
+                {
+                    throw new InvalidOperationException(Properties.Resources.String18, ex);
+                }
                 files.InsertFile(Path.Combine(baseDirectorySetup, @"ConfiguratorPR.exe.config"));
                 files.InsertFile(Path.Combine(baseDirectorySetup, @"mapVersion.xml"));
                 files.InsertFile(Path.Combine(baseDirectorySetup, @"Jalmenex.GeneralData.dll"), "{app}", "ignoreversion uninsremovereadonly uninsnosharedfileprompt sharedfile");
@@ -1303,19 +1327,21 @@ namespace EditorPlugins.ViewModels
             Task.Factory.StartNew(() =>
             {
                 isCompiling = true;
+                bool isCompiled = false;
                 try
                 {
                     if (inno.Compile(strFileISS) == 0)
                     {
                         isModifiedSetup = false;
+                        isCompiled = true;
                     }
                 }
                 catch (System.ComponentModel.Win32Exception error)
                 {
-                    MessageBoxEx.Show(error.Message, Properties.Resources.AppTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    context.Send((d) => MessageBoxEx.Show(error.Message, Properties.Resources.AppTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation), null);
                 }
                 isCompiling = false;
-                if (callback != null)
+                if (callback != null && isCompiled)
                 {
                     context.Send(new SendOrPostCallback((d) => callback()), null);
                 }
@@ -1328,7 +1354,7 @@ namespace EditorPlugins.ViewModels
         private void OnWindowLoaded()
         {
             Action action = null;
-            if (bool.Parse((string)Microsoft.Win32.Registry.GetValue(NativeMethods.KeyUserData, "IsUpdates", bool.TrueString)))
+            if (bool.Parse((string)Microsoft.Win32.Registry.GetValue(NativeMethods.KeyUserData, "IsUpdates", bool.TrueString) ?? bool.TrueString))
             {
                 Task.Factory.StartNew(action ?? (action = () =>
                     {
