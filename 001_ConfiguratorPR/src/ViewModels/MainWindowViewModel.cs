@@ -526,15 +526,15 @@ namespace ConfiguratorPR.ViewModels
 
             ClosedView += (d, e) =>
                 {
-                    Properties.Settings.Default.PortName = deviceViewModel.PortName;
-                    Properties.Settings.Default.BaudRate = (int)deviceViewModel.BaudRate;
-                    Properties.Settings.Default.DataBits = (int)deviceViewModel.DataBits;
-                    Properties.Settings.Default.Parity = (int)deviceViewModel.Parity;
-                    Properties.Settings.Default.StopBits = (int)deviceViewModel.StopBits;
-                    Properties.Settings.Default.Save();
-
                     if (deviceViewModel != null)
                     {
+                        Properties.Settings.Default.PortName = deviceViewModel.PortName;
+                        Properties.Settings.Default.BaudRate = (int)deviceViewModel.BaudRate;
+                        Properties.Settings.Default.DataBits = (int)deviceViewModel.DataBits;
+                        Properties.Settings.Default.Parity = (int)deviceViewModel.Parity;
+                        Properties.Settings.Default.StopBits = (int)deviceViewModel.StopBits;
+                        Properties.Settings.Default.Save();
+
                         deviceViewModel.CloseDevice();
                     }
                 };
@@ -882,7 +882,7 @@ namespace ConfiguratorPR.ViewModels
                     System.Threading.Interlocked.Exchange(ref ver, this.DeviceViewModel.Device.Ver.Value);
                     var version = ver.TrimStart('V', 'v');
 
-                    var items = version.Split(new char[] { '.', ',' }, 2);
+                    var items = version.Split(new char[] { '.', ',' });
 
                     if (clone.LoaderDeviceVersion == 0xDE88)
                     {
@@ -903,7 +903,7 @@ namespace ConfiguratorPR.ViewModels
                         throw new Jalmenex.ProgrammableRelay.ProgrammableRelayException(Jalmenex.GeneralData.Properties.Resources.String23);
                     }
 
-                    var itemsFromSchema = versionSchema.Version.Split(new char[] { '.', ',' }, 2);
+                    var itemsFromSchema = versionSchema.Version.Split(new char[] { '.', ',' });
 
                     if (uint.Parse(items[0]) != uint.Parse(itemsFromSchema[0]) ||
                         uint.Parse(items[1]) != uint.Parse(itemsFromSchema[1]))
@@ -930,6 +930,7 @@ namespace ConfiguratorPR.ViewModels
                         Properties.Resources.AppTitle,
                         MessageBoxButton.OK,
                         MessageBoxImage.Exclamation);
+                    return;
                 }
                 catch (System.NotSupportedException ex)
                 {
@@ -938,6 +939,7 @@ namespace ConfiguratorPR.ViewModels
                         Properties.Resources.AppTitle,
                         MessageBoxButton.OK,
                         MessageBoxImage.Exclamation);
+                    return;
                 }
                 catch
                 {
@@ -974,7 +976,7 @@ namespace ConfiguratorPR.ViewModels
 
                     this.DeviceViewModel.Device.StopScanning(() => 
                     {
-                        string error;
+                        string error = null;
 
                         // Устанавливаем признак, что идет запись программы
                         isWritingProgram = true;
@@ -1000,6 +1002,11 @@ namespace ConfiguratorPR.ViewModels
                                 framesStream.Dispose();
                                 System.Threading.Thread.Sleep(1000);
                                 IsProgressVisibled = false;
+                                if (task.IsFaulted || !task.Result)
+                                {
+                                    string message = task.IsFaulted ? task.Exception.InnerException.Message : error;
+                                    Application.Current.Dispatcher.BeginInvoke(new System.Action(() => MessageBoxEx.Show(Application.Current.MainWindow, message, Properties.Resources.String10, MessageBoxButton.OK, MessageBoxImage.Warning)));
+                                }
 
                                 System.Threading.Thread.Sleep(4000);
                                 this.DeviceViewModel.Device.StartScanning();
