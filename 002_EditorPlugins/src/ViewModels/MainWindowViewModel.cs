@@ -1291,15 +1291,7 @@ namespace EditorPlugins.ViewModels
                     File.Copy(fileProject, tempConfig, true);
                     files.InsertFile(tempConfig, "{app}\\Configurations", "uninsremovereadonly ignoreversion");
                 }
-                catch (IOException ex)
-                {
-                    throw new InvalidOperationException(Properties.Resources.String18, ex);
-                }
-                catch (ArgumentException ex)
-                {
-                    throw new InvalidOperationException(Properties.Resources.String18, ex);
-                }
-                catch (UnauthorizedAccessException ex)
+                catch (Exception ex) when (ex is IOException || ex is ArgumentException || ex is UnauthorizedAccessException)
                 {
                     throw new InvalidOperationException(Properties.Resources.String18, ex);
                 }
