@@ -26,7 +26,7 @@ namespace EditorPlugins.ViewModels
 {
     internal sealed class MainWindowViewModel : BaseViewModel, IDropHandler
     {
-        public static readonly DependencyProperty MainWindowProperty = DependencyProperty.RegisterAttached("MainWindow", typeof(MainWindowViewModel), typeof(MainWindowViewModel), new FrameworkPropertyMetadata((PropertyChangedCallback)null)
+        public static readonly DependencyProperty MainWindowProperty = DependencyProperty.RegisterAttached("MainWindow", typeof(MainWindowViewModel), typeof(MainWindowViewModel), new FrameworkPropertyMetadata(null)
         {
             PropertyChangedCallback = (d, e) =>
             {
@@ -62,7 +62,7 @@ namespace EditorPlugins.ViewModels
                 }
             }
         });
-        public static readonly DependencyProperty MouseDoubleClickProperty = DependencyProperty.RegisterAttached("MouseDoubleClick", typeof(ICommand), typeof(MainWindowViewModel), new FrameworkPropertyMetadata((PropertyChangedCallback)null)
+        public static readonly DependencyProperty MouseDoubleClickProperty = DependencyProperty.RegisterAttached("MouseDoubleClick", typeof(ICommand), typeof(MainWindowViewModel), new FrameworkPropertyMetadata(null)
         {
             PropertyChangedCallback = (d, e) =>
             {
@@ -77,7 +77,7 @@ namespace EditorPlugins.ViewModels
                 };
             }
         });
-        public static readonly DependencyProperty ScrollToParameterProperty = DependencyProperty.RegisterAttached("ScrollToParameter", typeof(ParameterViewModel), typeof(MainWindowViewModel), new FrameworkPropertyMetadata((PropertyChangedCallback)null)
+        public static readonly DependencyProperty ScrollToParameterProperty = DependencyProperty.RegisterAttached("ScrollToParameter", typeof(ParameterViewModel), typeof(MainWindowViewModel), new FrameworkPropertyMetadata(null)
         {
             PropertyChangedCallback = (d, e) =>
             {
