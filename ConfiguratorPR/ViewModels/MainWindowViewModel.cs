@@ -867,10 +867,7 @@ namespace ConfiguratorPR.ViewModels
 
             // Флаг ображает ли пользователь внимание, что прошивка устройства отличается от той, которая используется в текущей схеме
             bool asked = false;
-            Jalmenex.ProgrammableRelay.DeviceDescription currentDevice = null;
-            System.Threading.Interlocked.Exchange(ref currentDevice, this.DeviceViewModel.Current);
-
-            var clone = currentDevice.Clone();
+            var clone = this.DeviceViewModel.Current.Clone();
 
             try
             {
@@ -878,9 +875,7 @@ namespace ConfiguratorPR.ViewModels
 
                 try
                 {
-                    string ver = null;
-                    System.Threading.Interlocked.Exchange(ref ver, this.DeviceViewModel.Device.Ver.Value);
-                    var version = ver.TrimStart('V', 'v');
+                    var version = this.DeviceViewModel.Device.Ver.Value.TrimStart('V', 'v');
 
                     var items = version.Split(new char[] { '.', ',' });
 

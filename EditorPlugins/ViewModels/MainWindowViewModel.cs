@@ -546,16 +546,11 @@ namespace EditorPlugins.ViewModels
                         //  Execute
                         () =>
                         {
-                            Action action = null;
                             try
                             {
                                 if (isModifiedSetup)
                                 {
-                                    if (action == null)
-                                    {
-                                        action = () => System.Diagnostics.Process.Start(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), @"Редактор проектов JALMENEX Logic\Output\" + fileNameSetup + ".exe"));
-                                    }
-                                    CreateSetup(action);
+                                    CreateSetup(() => System.Diagnostics.Process.Start(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), @"Редактор проектов JALMENEX Logic\Output\" + fileNameSetup + ".exe")));
                                 }
                                 else
                                 {
@@ -1071,9 +1066,7 @@ namespace EditorPlugins.ViewModels
 
             bool isDowngradeProgram = false;
 
-            DeviceDescription device = null;
-            Interlocked.Exchange(ref device, this.DeviceViewModel.Current);
-            var deviceRead = device.Clone();
+            var deviceRead = this.DeviceViewModel.Current.Clone();
             try
             {
                 #region Compare Firmware Version
@@ -1081,10 +1074,8 @@ namespace EditorPlugins.ViewModels
                 VersionSchema deviceVersion = null;
                 try
                 {
-                    string versionProgram = null;
-                    Interlocked.Exchange(ref versionProgram, this.DeviceViewModel.Device.Ver.Value);
                     // Получить из версии строку вида: "2,5,0,0".
-                    string versionRawProgram = versionProgram.TrimStart('V', 'v');
+                    string versionRawProgram = this.DeviceViewModel.Device.Ver.Value.TrimStart('V', 'v');
                     // Получить мажорную и минорную версию.
                     string[] verProgram = versionRawProgram.Split(new char[] { '.', ',' });
 
@@ -1345,10 +1336,9 @@ namespace EditorPlugins.ViewModels
         /// </summary>
         private void OnWindowLoaded()
         {
-            Action action = null;
             if (bool.Parse((string)Microsoft.Win32.Registry.GetValue(NativeMethods.KeyUserData, "IsUpdates", bool.TrueString) ?? bool.TrueString))
             {
-                Task.Factory.StartNew(action ?? (action = () =>
+                Task.Factory.StartNew(() =>
                     {
                         var updater = new Jalmenex.Updater.LoaderOfUpdates("http://updates.example/softupdate/EditorProjectsLogic/", System.Windows.Forms.Application.UserAppDataPath);
                         updater.LoadConfigFileAsync("config.cfg", (error) =>
@@ -1382,7 +1372,7 @@ namespace EditorPlugins.ViewModels
                                 }), System.Windows.Threading.DispatcherPriority.Background);
                             }
                         });
-                    }));
+                    });
             }
         }
 
