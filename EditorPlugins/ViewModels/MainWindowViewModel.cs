@@ -1081,17 +1081,17 @@ namespace EditorPlugins.ViewModels
 
                     switch (deviceRead.LoaderDeviceVersion)
                     {
-                        case 56338: // V-4.0 Аналоги только на чтение.
-                        case 56594: // V-2.0 Аналоги только на чтение.
+                        case 0xDC12: // V-4.0 Аналоги только на чтение.
+                        case 0xDD12: // V-2.0 Аналоги только на чтение.
                             MessageBoxEx.Show(Application.Current.MainWindow,
                                 "<Run Foreground='navy' FontWeight='bold'>Данный прибор временно не поддерживается.</Run>",
                                 Properties.Resources.AppTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                             return;
-                        case 56968:
+                        case 0xDE88:
                             if (verProgram.Length > 0 && uint.Parse(verProgram[0]) >= 2)
                             {
                                 // Записать проект в режиме чтения версии 2.0.
-                                deviceRead.LoaderDeviceVersion = 56456;
+                                deviceRead.LoaderDeviceVersion = 0xDC88;
                             }
                             break;
                     }
