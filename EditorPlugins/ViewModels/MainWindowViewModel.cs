@@ -1341,7 +1341,7 @@ namespace EditorPlugins.ViewModels
                 Task.Factory.StartNew(() =>
                     {
                         var updater = new Jalmenex.Updater.LoaderOfUpdates("http://updates.example/softupdate/EditorProjectsLogic/", System.Windows.Forms.Application.UserAppDataPath);
-                        updater.LoadConfigFileAsync("config.cfg", (error) =>
+                        updater.LoadConfigFileAsync(Jalmenex.Updater.Constants.ConfigFileName, (error) =>
                         {
                             if (error != null)
                             {
